@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace updaterApp
+{
+    public partial class App : Application
+    {
+    }
+}

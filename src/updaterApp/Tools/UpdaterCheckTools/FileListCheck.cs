@@ -1,0 +1,25 @@
+using System;
+using System.Net;
+using UpdaterApp.Enums;
+using UpdaterApp.Tools.LogTools;
+
+namespace UpdaterApp.Tools.UpdaterCheckTools
+{
+    public static class FileListCheck
+    {
+        public static void StartCheck()
+        {
+            try
+            {
+                using (var webClient = new WebClient())
+                {
+                    webClient.DownloadFile("http://updates.example/client/files.lst", "files.lst");
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.OnError(MyErrorType.ErrorWhenDownloadFlsLst, e);
+            }
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using UpdaterApp.Enums;
+using Version = System.Version;
+using UpdaterApp.Tools;
+using UpdaterApp.Tools.LogTools;
+
+namespace UpdaterApp.Tools.UpdaterCheckTools
+{
+	static class VersionCheck
+	{
+		public enum Result { CheckFailed, NeededToUpdate, CheckSuccess }
+
+		public static void StartCheck()
+		{
+			Result result = IsNeedUpdate() ? Result.NeededToUpdate : Result.CheckSuccess;
+
+			switch (result)
+			{
+				case Result.NeededToUpdate:
+					UpdateCurrentApplication.startUpdate();
+					return;
+				case Result.CheckFailed:
+				case Result.CheckSuccess:
+					if(File.Exists("updV.exe"))
+						File.Delete("updV.exe");
+					CommonTools.Instance.VersionCheckPassed = true;
+					return;
+			}
+        }
+
+        private static bool IsNeedUpdate()
+        {
+            try
+            {
+                string url = "http://updates.example/current.ver";
+                HttpWebRequest req = (HttpWebRequest) WebRequest.Create(new Uri(url));
+                HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
+                Stream inStream = resp.GetResponseStream();
+                if (inStream != null)
+                {
+                    using (StreamReader sr = new StreamReader(inStream))
+                    {
+                        url = sr.ReadToEnd();
+                        Version newVersion = new Version(url);
+                        return Config.CurrentApplicationLocalVersion < newVersion;
+                    }
+                }
+                else
+                {
+                    Logger.OnErrorLogic(MyErrorType.ErrorNullResponseStream);
+                    return false;
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.OnError(MyErrorType.ErrorWhenVersionCheck, e);
+                return false;
+            }
+        }
+    }
+}
