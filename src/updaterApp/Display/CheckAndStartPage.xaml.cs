@@ -18,10 +18,10 @@ namespace UpdaterApp.Display
         {
             InitializeComponent();
             CurrentInfoLabel.Visibility = Visibility.Visible;
+            HandleFileList = new ObservableCollection<FileInfo>() ;
             // The page is its own DataContext, so XAML bindings resolve against its properties,
             // such as HandleFileList.
             this.DataContext = this;
-            HandleFileList = new ObservableCollection<FileInfo>() ;
         }
         /// <summary>
         /// Rewrites all four texts, CurrentInfoLabel included, so calling this replaces whatever
