@@ -41,6 +41,24 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
         }
 
         /// <summary>
+        /// Останавливает проверку файлов
+        /// </summary>
+        private void Stop()
+        {
+            CancelTokenSource.Cancel();
+            try
+            {
+                CurrentTask.Wait(CancelToken);
+            }
+            catch (Exception)
+            {
+                // ignored
+            }
+
+            _isCompleted = true;
+        }
+
+        /// <summary>
         /// Основной рабочий цикл
         /// </summary>
         private void WorkThread()
