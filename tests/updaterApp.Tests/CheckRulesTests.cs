@@ -36,11 +36,6 @@ namespace UpdaterApp.Tests
             return (bool)method.Invoke(null, new object[] { file });
         }
 
-        private static string Md5Of(string path)
-        {
-            return CommonTools.GetMd5HashFromFile(path);
-        }
-
         [Fact]
         public void StartGameUpdatesOnlyChangedGameFiles()
         {
@@ -53,7 +48,7 @@ namespace UpdaterApp.Tests
             Assert.False(NeedsUpdate("system\\l2.ini|00000000000000000000000000000000|10"));
             Assert.True(NeedsUpdate("system\\Missing.u|00000000000000000000000000000000|10"));
             Assert.True(NeedsUpdate("system\\Core.u|00000000000000000000000000000000|8"));
-            Assert.False(NeedsUpdate("system\\Engine.u|" + Md5Of("system\\Engine.u") + "|6"));
+            Assert.False(NeedsUpdate("system\\Engine.u|" + CommonTools.GetMd5HashFromFile("system\\Engine.u") + "|6"));
             Assert.False(NeedsUpdate("system-e\\Missing.u|00000000000000000000000000000000|10", isEngFile: true));
         }
 
