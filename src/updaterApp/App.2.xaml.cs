@@ -38,7 +38,7 @@ namespace UpdaterApp
             AssemblyName assemblyName = new AssemblyName(args.Name);
             Assembly asm = Assembly.GetExecutingAssembly();
             var assemblyFullName = $"{assemblyName.Name}.dll";
-            if (!assemblyName.CultureInfo.Equals(System.Globalization.CultureInfo.InvariantCulture))
+            if (assemblyName.CultureInfo != null && !assemblyName.CultureInfo.Equals(System.Globalization.CultureInfo.InvariantCulture))
             {
                 assemblyFullName = $"{assemblyName.CultureInfo}\\{assemblyFullName}";
             }

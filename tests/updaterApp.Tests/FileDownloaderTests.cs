@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using UpdaterApp.Tools.UpdateTools.DownloadExample;
+using UpdaterApp.Tools.UpdateTools.Threads;
 using Xunit;
 using FileInfo = UpdaterApp.Tools.UpdaterCheckTools.Structs.FileInfo;
 
@@ -79,11 +82,26 @@ namespace UpdaterApp.Tests
             var downloader = new FileDownloader();
             var completed = false;
             downloader.DownloadCompleted += () => completed = true;
+            var downloading = ManagerList("_currentDownloadFiles");
+            var waiting = ManagerList("_waitList");
+            downloading.Add(file);
 
             await downloader.DownloadFileAsync(_baseUrl + "files/system/Gone.u.bz2", _target, file);
 
             Assert.Equal(1, file.DownloadTryCount);
             Assert.False(completed);
+            Assert.DoesNotContain(file, downloading);
+            Assert.Contains(file, waiting);
+            waiting.Remove(file);
+        }
+
+        /// <summary>
+        /// One of DownloadManagerThread's lists: the files in download, or those waiting for a slot.
+        /// </summary>
+        private static SynchronizedCollection<FileInfo> ManagerList(string name)
+        {
+            var field = typeof(DownloadManagerThread).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+            return (SynchronizedCollection<FileInfo>)field.GetValue(DownloadManagerThread.Instance);
         }
     }
 }

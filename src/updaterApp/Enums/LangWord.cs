@@ -18,7 +18,7 @@ namespace UpdaterApp.Enums
         public static LangWord UpdateAndStartRadioBtn => new LangWord("Обновление и запуск игры", "Check And Start");
         public static LangWord SettingsRadioBtn => new LangWord("Настройки Лаунчера", "Settings");
         public static LangWord CheckStartedWait => new LangWord("Идет проверка файлов, ожидайте...", "Files check is in progress, please wait......");
-        public static LangWord CheckCompleted => new LangWord("Проверка файлов успешно завершена!", "Check file: ");
+        public static LangWord CheckCompleted => new LangWord("Проверка файлов успешно завершена!", "Files check completed successfully!");
         public static LangWord RequestStartGame => new LangWord("Запустить игру?", "Start the game?");
         public static LangWord OnError => new LangWord("Произошла ошибка в работе программы. Пожалуйста, передайте ее подробности в поддержку", "An error has occurred in the program's operation. Please pass the details to support.");
         public static LangWord AsyncDownloadFileCount => new LangWord("Кол-во файлов одновременной загрузки", "The number of files that can be downloaded simultaneously");

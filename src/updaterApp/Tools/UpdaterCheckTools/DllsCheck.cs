@@ -31,7 +31,8 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
                             }
                             catch (Exception)
                             {
-                                // ignored
+                                // A DLL that could not be deleted stays in use; one that is gone is an error.
+                                if (!File.Exists(dll)) throw;
                             }
                         }
                     }
@@ -69,7 +70,8 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             catch (Exception e)
             {
                 Logger.OnError(MyErrorType.ErrorWhenServerMatch, e);
-                return false;
+                // No answer is no mismatch: the local DLL is kept.
+                return true;
             }
         }
     }

@@ -155,7 +155,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
             }
 
             // Задача для обновления ProgressBar
-            var progressTask = Task.Run(ProgressTask, CancelToken);
+            var progressTask = Task.Run(ProgressTask);
             //Если все задачи завершены, то делаем выводы
             Task.WhenAll(allChecks).ContinueWith(t =>
             {
@@ -236,7 +236,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
         /// <param name="fileInfo"></param>
         private void OnFileChecked(Tools.UpdaterCheckTools.Structs.FileInfo fileInfo)
         {
-            _totalCheckSizeChecked += fileInfo.MyFileSize.Size;
+            Interlocked.Add(ref _totalCheckSizeChecked, fileInfo.MyFileSize.Size);
         }
 
         /// <summary>

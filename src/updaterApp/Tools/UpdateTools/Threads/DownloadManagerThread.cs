@@ -95,7 +95,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                         _downloadTasks.Add(Tools.UpdateTools.Downloader.Instance.AddFileToDownload(nextFile));
                     }
 
-                    if (_waitList.Count == 0)
+                    if (_waitList.Count == 0 && _currentDownloadFiles.Count == 0)
                     {
                         break;
                     }
@@ -120,7 +120,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
             CancelTokenSource.Cancel();
             try
             {
-                CurrentTask.Wait(CancelToken);
+                CurrentTask.Wait();
             }
             catch (Exception)
             {
@@ -139,7 +139,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
             try
             {
                 _currentDownloadFiles.Remove(file);
-                AllDownloadedSize += file.MyFileSize.Size;
+                Interlocked.Add(ref AllDownloadedSize, file.MyFileSize.Size);
                 if (!Config.PageListBoxVisualOff)
                 {
                     CommonTools.Instance.ExecuteOnMainThread(() =>
@@ -200,6 +200,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
         {
             fileToDownload.DownloadTryCount++;
             _waitList.Add(fileToDownload);
+            _currentDownloadFiles.Remove(fileToDownload);
         }
     }
 }

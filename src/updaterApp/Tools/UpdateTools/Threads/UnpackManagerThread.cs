@@ -136,7 +136,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                             byte[] buffer = new byte[81920];
                             long totalBytesRead = 0;
                             int bytesRead;
-                            long totalBytes = input.Length;
+                            long totalBytes = file.MyFileSize.Size;
 
                             while ((bytesRead = bzip2Stream.Read(buffer, 0, buffer.Length)) > 0)
                             {
@@ -157,6 +157,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
             }
             catch (Exception e)
             {
+                _currentUnpackFiles.Remove((Tools.UpdaterCheckTools.Structs.FileInfo)fileT);
                 Logger.OnError(MyErrorType.ErrorWhenUnpack, e);
             }
         }
