@@ -1,11 +1,14 @@
-// Stand-in for the update server at http://updates.example, which can't be had: it answers the
-// updater's requests from the files under a root folder.
-//   dotnet run --project stubs/UpdateServer -- <root> [port]
+// Stand-in for the update server at updates.example, which can't be had: it answers the
+// updater's requests from the files under a root folder, over HTTP and HTTPS.
+//   dotnet run --project stubs/UpdateServer -- <root> [port] [https port]
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
@@ -16,6 +19,7 @@ namespace UpdateServer
     internal static class Program
     {
         private const string EnglishFolder = "system-e\\";
+        private const string Host = "updates.example";
 
         private static string _root;
         private static string _gameFolder;
@@ -24,23 +28,83 @@ namespace UpdateServer
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: UpdateServer <root> [port]");
+                Console.Error.WriteLine("usage: UpdateServer <root> [port] [https port]");
                 Environment.Exit(2);
             }
 
             _root = Path.GetFullPath(args[0]);
             _gameFolder = Path.Combine(_root, "game");
             var port = args.Length > 1 ? int.Parse(args[1]) : 80;
+            var httpsPort = args.Length > 2 ? int.Parse(args[2]) : 443;
+            var certificate = LoadCertificate();
 
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://*:{port}/");
             listener.Start();
-            Console.WriteLine($"Serving {_root} on port {port}");
+            Task.Run(() => ServeHttps(httpsPort, port, certificate));
+            Console.WriteLine($"Serving {_root} on port {port}, and with HTTPS on port {httpsPort}");
             while (true)
             {
                 var context = listener.GetContext();
                 Task.Run(() => Handle(context));
             }
+        }
+
+        /// <summary>
+        /// HTTPS: the TLS of each connection ends here, and its requests go on to the HTTP port.
+        /// </summary>
+        private static async Task ServeHttps(int httpsPort, int httpPort, X509Certificate2 certificate)
+        {
+            var listener = new TcpListener(IPAddress.Any, httpsPort);
+            listener.Start();
+            while (true)
+            {
+                var client = await listener.AcceptTcpClientAsync();
+                _ = Task.Run(async () =>
+                {
+                    using (client)
+                    using (var tls = new SslStream(client.GetStream()))
+                    using (var server = new TcpClient())
+                    {
+                        try
+                        {
+                            await tls.AuthenticateAsServerAsync(certificate);
+                            await server.ConnectAsync(IPAddress.Loopback, httpPort);
+                            var plain = server.GetStream();
+                            await Task.WhenAny(tls.CopyToAsync(plain), plain.CopyToAsync(tls));
+                        }
+                        catch (Exception e)
+                        {
+                            Console.Error.WriteLine($"HTTPS: {e.Message}");
+                        }
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// The certificate for updates.example, made at the first start and kept in the current
+        /// folder, beside updates.example.crt for the machine that runs the program to trust.
+        /// </summary>
+        private static X509Certificate2 LoadCertificate()
+        {
+            var pfxFile = Host + ".pfx";
+            if (!File.Exists(pfxFile))
+            {
+                using (var rsa = RSA.Create(2048))
+                {
+                    var request = new CertificateRequest("CN=" + Host, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    var names = new SubjectAlternativeNameBuilder();
+                    names.AddDnsName(Host);
+                    request.CertificateExtensions.Add(names.Build());
+                    using (var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(5)))
+                    {
+                        File.WriteAllBytes(pfxFile, certificate.Export(X509ContentType.Pfx));
+                        File.WriteAllText(Host + ".crt", certificate.ExportCertificatePem());
+                    }
+                }
+            }
+            return X509CertificateLoader.LoadPkcs12FromFile(pfxFile, null);
         }
 
         private static void Handle(HttpListenerContext context)

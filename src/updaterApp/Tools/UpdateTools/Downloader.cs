@@ -18,7 +18,7 @@ namespace UpdaterApp.Tools.UpdateTools
             {
                 if (!System.IO.Directory.Exists(fileToDownload.MyFilePath.FolderPath)) System.IO.Directory.CreateDirectory(fileToDownload.MyFilePath.FolderPath);
 
-                var urlToDownload = "http://updates.example/files/" + fileToDownload.MyFilePath.Path + ".bz2";
+                var urlToDownload = "https://updates.example/files/" + fileToDownload.MyFilePath.Path + ".bz2";
                 var pathToDownload = fileToDownload.MyFilePath.Path + ".bz2";
 
                 DownloadManagerThread.Instance.OnFileDownloadStart(fileToDownload);

@@ -13,7 +13,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             {
                 using (var webClient = new WebClient())
                 {
-                    webClient.DownloadFile("http://updates.example/client/files.lst", "files.lst");
+                    webClient.DownloadFile("https://updates.example/client/files.lst", "files.lst");
                 }
             }
             catch (Exception e)

@@ -23,7 +23,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             {
                 using (WebClient wc = new WebClient())
                 {
-                    wc.DownloadFile("http://updates.example/updV.exe", "updV.exe");
+                    wc.DownloadFile("https://updates.example/updV.exe", "updV.exe");
                 }
 
                 Process.Start(Directory.GetCurrentDirectory() + "\\updV.exe");
