@@ -255,11 +255,11 @@ namespace UpdaterApp.Tools
             }, true);
         }
 
-        public void OnDownloadSpeedChange(long bytesDownloaded, long timeLeft)
+        public void OnDownloadSpeedChange(long bytesDownloaded, long elapsedMillis)
         {
             CommonTools.Instance.ExecuteOnMainThread(() =>
             {
-                var speed = (double) bytesDownloaded / (double) timeLeft * 1000;
+                var speed = (double) bytesDownloaded / elapsedMillis * 1000;
                 if (speed > 1000000)
                 {
                     CommonTools.Instance.MyCheckAndStartPage.CurrentInfoLabel.Content ="Speed: [" + Math.Round(speed / 1000000, 2) + "] " + CommonTools.Instance.GetLangWordText(LangWord.MegaBytesSec);

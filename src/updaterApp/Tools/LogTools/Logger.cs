@@ -38,17 +38,17 @@ namespace UpdaterApp.Tools.LogTools
             var content = new FormUrlEncodedContent(valuesArray.ToArray());
 
             var response = client.PostAsync(Config.ApiErrorLog, content);
-            bool isSuccess = false;
+            bool isSendFailed = false;
             try
             {
                 response.Wait();
             }
             catch (Exception)
             {
-                isSuccess = true;
+                isSendFailed = true;
             }
 
-            if (isSuccess)
+            if (isSendFailed)
             {
                 string errorFileName = Config.ErrorFilePath;
                 string output =

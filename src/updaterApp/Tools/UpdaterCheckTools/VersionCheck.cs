@@ -43,8 +43,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
                 {
                     using (StreamReader sr = new StreamReader(inStream))
                     {
-                        url = sr.ReadToEnd();
-                        Version newVersion = new Version(url);
+                        Version newVersion = new Version(sr.ReadToEnd());
                         return Config.CurrentApplicationLocalVersion < newVersion;
                     }
                 }

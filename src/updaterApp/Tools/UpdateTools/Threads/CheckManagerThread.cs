@@ -75,10 +75,10 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                         var line = reader.ReadLine();
                         if (line != null)
                         {
-                            var splt = line.Split('|');
-                            if (splt.Length == 3)
+                            var lineParts = line.Split('|');
+                            if (lineParts.Length == 3)
                             {
-                                var fileInfo = new Tools.UpdaterCheckTools.Structs.FileInfo(splt);
+                                var fileInfo = new Tools.UpdaterCheckTools.Structs.FileInfo(lineParts);
                                 if (isEngFiles) fileInfo.IsEngFile = true;
 
                                 filesToCheck.Add(fileInfo);

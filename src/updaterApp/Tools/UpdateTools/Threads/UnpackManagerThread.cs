@@ -58,9 +58,9 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                     WaitList.Remove(fileToUnpack);
                     
                     _currentUnpackFiles.Add(fileToUnpack);
-                    var thrd = new Thread(UnpackFile) { Priority = ThreadPriority.Lowest };
-                    _unpackThreads.Add(thrd);
-                    thrd.Start(fileToUnpack);
+                    var unpackThread = new Thread(UnpackFile) { Priority = ThreadPriority.Lowest };
+                    _unpackThreads.Add(unpackThread);
+                    unpackThread.Start(fileToUnpack);
                 }
 
                 if (DownloadManagerThread.Instance.IsCompleted && _currentUnpackFiles.Count == 0 && WaitList.Count == 0)
@@ -103,12 +103,12 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
         /// <summary>
         /// Распаковывает файл
         /// </summary>
-        /// <param name="fileT">FileInfo</param>
-        private void UnpackFile(object fileT)
+        /// <param name="fileToUnpack">FileInfo</param>
+        private void UnpackFile(object fileToUnpack)
         {
             try
             {
-                var file = (Tools.UpdaterCheckTools.Structs.FileInfo)fileT;
+                var file = (Tools.UpdaterCheckTools.Structs.FileInfo)fileToUnpack;
 
                 if (System.IO.File.Exists(file.MyFilePath.Path)) System.IO.File.Delete(file.MyFilePath.Path);
 
@@ -117,11 +117,11 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                     CommonTools.Instance.ExecuteOnMainThread(() =>
                     {
                         CommonTools.Instance.MyCheckAndStartPage.HandleFileList.Add(file);
-                        var container = (ProgressBar)VisualTree.FindDescendantByName(CommonTools.Instance.MyCheckAndStartPage.NeedToUpdateFileList.ItemContainerGenerator.ContainerFromItem(file), "PbStatus");
-                        if (container != null)
+                        var progressBar = (ProgressBar)VisualTree.FindDescendantByName(CommonTools.Instance.MyCheckAndStartPage.NeedToUpdateFileList.ItemContainerGenerator.ContainerFromItem(file), "PbStatus");
+                        if (progressBar != null)
                         {
-                            container.Foreground = new SolidColorBrush(Colors.Orange);
-                            container.IsIndeterminate = false;
+                            progressBar.Foreground = new SolidColorBrush(Colors.Orange);
+                            progressBar.IsIndeterminate = false;
                         }
 
                     }, true);
@@ -157,7 +157,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
             }
             catch (Exception e)
             {
-                _currentUnpackFiles.Remove((Tools.UpdaterCheckTools.Structs.FileInfo)fileT);
+                _currentUnpackFiles.Remove((Tools.UpdaterCheckTools.Structs.FileInfo)fileToUnpack);
                 Logger.OnError(MyErrorType.ErrorWhenUnpack, e);
             }
         }
