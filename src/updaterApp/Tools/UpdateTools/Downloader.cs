@@ -18,8 +18,8 @@ namespace UpdaterApp.Tools.UpdateTools
             {
                 if (!System.IO.Directory.Exists(fileToDownload.MyFilePath.FolderPath)) System.IO.Directory.CreateDirectory(fileToDownload.MyFilePath.FolderPath);
 
-                var urlToDownload = "https://updates.example/files/" + fileToDownload.MyFilePath.Path + ".bz2";
-                var pathToDownload = fileToDownload.MyFilePath.Path + ".bz2";
+                var urlToDownload = "https://updates.example/files/" + fileToDownload.MyFilePath.Path + Config.PackedFileExtension;
+                var pathToDownload = fileToDownload.MyFilePath.Path + Config.PackedFileExtension;
 
                 DownloadManagerThread.Instance.OnFileDownloadStart(fileToDownload);
 

@@ -13,7 +13,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             {
                 using (var webClient = new WebClient())
                 {
-                    webClient.DownloadFile("https://updates.example/client/files.lst", "files.lst");
+                    webClient.DownloadFile("https://updates.example/client/files.lst", Config.FileListFileName);
                 }
             }
             catch (Exception e)

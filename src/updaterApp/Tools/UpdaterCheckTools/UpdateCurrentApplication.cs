@@ -23,10 +23,10 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             {
                 using (WebClient wc = new WebClient())
                 {
-                    wc.DownloadFile("https://updates.example/updV.exe", "updV.exe");
+                    wc.DownloadFile("https://updates.example/updV.exe", Config.UpdaterOfCurrentApplicationFileName);
                 }
 
-                Process.Start(Directory.GetCurrentDirectory() + "\\updV.exe");
+                Process.Start(Directory.GetCurrentDirectory() + "\\" + Config.UpdaterOfCurrentApplicationFileName);
                 Environment.Exit(0);
             }
             catch (Exception e)

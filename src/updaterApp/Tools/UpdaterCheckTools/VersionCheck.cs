@@ -24,8 +24,8 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
 					return;
 				case Result.CheckFailed:
 				case Result.CheckSuccess:
-					if(File.Exists("updV.exe"))
-						File.Delete("updV.exe");
+					if(File.Exists(Config.UpdaterOfCurrentApplicationFileName))
+						File.Delete(Config.UpdaterOfCurrentApplicationFileName);
 					CommonTools.Instance.VersionCheckPassed = true;
 					return;
 			}

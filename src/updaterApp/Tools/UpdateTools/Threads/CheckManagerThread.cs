@@ -67,7 +67,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
             {
                 List<Tools.UpdaterCheckTools.Structs.FileInfo> filesToCheck = new List<Tools.UpdaterCheckTools.Structs.FileInfo>();
 
-                using (var reader = File.OpenText("files.lst"))
+                using (var reader = File.OpenText(Config.FileListFileName))
                 {
                     var isEngFiles = false;
                     while (!reader.EndOfStream)

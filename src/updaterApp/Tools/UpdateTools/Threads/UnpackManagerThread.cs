@@ -127,7 +127,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                     }, true);
                 }
 
-                using (var input = new FileStream(file.MyFilePath.Path + ".bz2", FileMode.Open, FileAccess.Read))
+                using (var input = new FileStream(file.MyFilePath.Path + Config.PackedFileExtension, FileMode.Open, FileAccess.Read))
                 {
                     using (var bzip2Stream = new BZip2InputStream(input))
                     {
@@ -152,7 +152,7 @@ namespace UpdaterApp.Tools.UpdateTools.Threads
                 }
 
                 OnFileUnpacked(file);
-                System.IO.File.Delete(file.MyFilePath.Path + ".bz2");
+                System.IO.File.Delete(file.MyFilePath.Path + Config.PackedFileExtension);
 
             }
             catch (Exception e)
