@@ -59,7 +59,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             try
             {
                 var fileLocal = new FileInfo(dll);
-                using (var response = (HttpWebResponse) WebRequest.Create("https://updates.example/dll/" + dll).GetResponse())
+                using (var response = WebRequest.Create("https://updates.example/dll/" + dll).GetResponse())
                 {
                     var localLength = fileLocal.Length;
                     var serverLength = response.ContentLength;

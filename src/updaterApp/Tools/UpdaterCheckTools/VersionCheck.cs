@@ -36,8 +36,8 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             try
             {
                 string url = "http://updates.example/current.ver";
-                HttpWebRequest req = (HttpWebRequest) WebRequest.Create(new Uri(url));
-                HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
+                WebRequest req = WebRequest.Create(new Uri(url));
+                WebResponse resp = req.GetResponse();
                 Stream inStream = resp.GetResponseStream();
                 if (inStream != null)
                 {
