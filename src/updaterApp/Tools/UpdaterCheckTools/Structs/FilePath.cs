@@ -14,18 +14,18 @@ namespace UpdaterApp.Tools.UpdaterCheckTools.Structs
 
         private void GenerateFolderPath()
         {
-            var list = Path.Split('\\');
-            if (list.Length > 2)
+            var pathParts = Path.Split('\\');
+            if (pathParts.Length > 2)
             {
-                var temp = "";
-                for (var i = 0; i < list.Length - 1; i++)
-                    temp += list[i] + '\\';
+                var folderPath = "";
+                for (var i = 0; i < pathParts.Length - 1; i++)
+                    folderPath += pathParts[i] + '\\';
 
-                FolderPath = temp;
+                FolderPath = folderPath;
             }
             else
             {
-                FolderPath = list[0];
+                FolderPath = pathParts[0];
             }
         }
 
