@@ -35,7 +35,7 @@ namespace UpdaterApp.Enums
 
         public const string DownloadFileUrl = "http://updates.example/game/";              //Ссылка на папку со всеми архивами
 
-        public const string UpdaterDllUrl = "http://updates.example/dll/";                   //Ссылка на папку с dll библиотеками
+        public const string UpdaterDllUrl = "https://updates.example/dll/";                  //Ссылка на папку с dll библиотеками
 
         #endregion
 
@@ -58,7 +58,7 @@ namespace UpdaterApp.Enums
 
         #region Updater Application Url
 
-        public const string UpdaterCurrentApplicationUrl = "http://updates.example/";            //Ссылка на папку с обновлениями лаунчера
+        public const string UpdaterCurrentApplicationUrl = "https://updates.example/";           //Ссылка на папку с обновлениями лаунчера
 
         public const string UpdaterOfCurrentApplicationFileName = "updV.exe";
         #endregion

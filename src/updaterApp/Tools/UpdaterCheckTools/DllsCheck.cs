@@ -26,7 +26,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
                                 File.Delete(dll);
                                 using (var webClient = new WebClient())
                                 {
-                                    webClient.DownloadFile("https://updates.example/dll/" + dll, dll);
+                                    webClient.DownloadFile(Config.UpdaterDllUrl + dll, dll);
                                 }
                             }
                             catch (Exception)
@@ -40,7 +40,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
                     {
                         using (var webClient = new WebClient())
                         {
-                            webClient.DownloadFile("https://updates.example/dll/" + dll, dll);
+                            webClient.DownloadFile(Config.UpdaterDllUrl + dll, dll);
                         }
                     }
                 }
@@ -59,7 +59,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             try
             {
                 var fileLocal = new FileInfo(dll);
-                using (var response = WebRequest.Create("https://updates.example/dll/" + dll).GetResponse())
+                using (var response = WebRequest.Create(Config.UpdaterDllUrl + dll).GetResponse())
                 {
                     var localLength = fileLocal.Length;
                     var serverLength = response.ContentLength;

@@ -23,7 +23,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
             {
                 using (WebClient wc = new WebClient())
                 {
-                    wc.DownloadFile("https://updates.example/updV.exe", Config.UpdaterOfCurrentApplicationFileName);
+                    wc.DownloadFile(Config.UpdaterCurrentApplicationUrl + Config.UpdaterOfCurrentApplicationFileName, Config.UpdaterOfCurrentApplicationFileName);
                 }
 
                 Process.Start(Directory.GetCurrentDirectory() + "\\" + Config.UpdaterOfCurrentApplicationFileName);

@@ -35,7 +35,7 @@ namespace UpdaterApp.Tools.UpdaterCheckTools
         {
             try
             {
-                string url = "http://updates.example/current.ver";
+                string url = Config.CurrentApplicationServerVersionFileUrl;
                 WebRequest req = WebRequest.Create(new Uri(url));
                 WebResponse resp = req.GetResponse();
                 Stream inStream = resp.GetResponseStream();
